@@ -33,7 +33,8 @@ namespace SqlScripterLogReport.Generators
     public void Process(string inputPath, string glob)
     {
       var dirInfo = new DirectoryInfo(inputPath);
-      FileInfo[] finfo = dirInfo.GetFiles(glob, SearchOption.AllDirectories);
+      FileInfo[] finfo = dirInfo.GetFiles(glob,
+        new EnumerationOptions { MatchCasing = MatchCasing.CaseInsensitive, RecurseSubdirectories = true });
       Header("Directorio buscado: " + dirInfo.FullName);
       Header($"Archivos encontrados {glob}: " + finfo.Length);
       foreach (var fileSystemInfo in finfo)
