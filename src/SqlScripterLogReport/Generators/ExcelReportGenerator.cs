@@ -191,8 +191,8 @@ namespace SqlScripterLogReport.Generators
           foreach (var num in numbersSplit)
           {
             // Commas and dots are stripped before parsing, so "1,234" and "1.234" both become
-            // 1234. A value above int.MaxValue makes int.Parse throw.
-            row.NumbersList.Add(int.Parse(string.Join("", num.Split(new[] { ',', '.' }))));
+            // 1234.
+            row.NumbersList.Add(long.Parse(string.Join("", num.Split(new[] { ',', '.' }))));
           }
 
           continue;
@@ -255,7 +255,7 @@ namespace SqlScripterLogReport.Generators
     {
       // Rows must be written before the columns are sized and the file is saved.
       WriteLines();
-      for (int col = 1; col < width; col++)
+      for (int col = 1; col <= width; col++)
       {
         worksheet.Column(col).AdjustToContents();
       }
@@ -270,7 +270,7 @@ namespace SqlScripterLogReport.Generators
       public string OwnerName, ObjectName;
       public string Title;
       public readonly List<string> StatusList = new List<string>();
-      public readonly List<int> NumbersList = new List<int>();
+      public readonly List<long> NumbersList = new List<long>();
     }
   }
 }
