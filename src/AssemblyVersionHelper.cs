@@ -13,6 +13,6 @@ public static class AssemblyVersionHelper
     // Without an AssemblyCompanyAttribute the company is empty, so the banner ends in " - ".
     var company = companyAttr.Length > 0 ? ((AssemblyCompanyAttribute)companyAttr[0]).Company : "";
     return string.Format(CultureInfo.InvariantCulture,
-      $"{appName} v{version.Major}.{version.Minor}.{version.Revision}.{version.Build} - {company}");
+      $"{appName} v{version.Major}.{version.Minor}.{version.Build}.{version.Revision} - {company}");
   }
 }
