@@ -157,7 +157,7 @@ namespace SqlScripterLogReport.Generators
         currentRow += 1;
       }
 
-      worksheet.Range(1, 1, currentRow, width).CreateTable("Reporte");
+      worksheet.Range(1, 1, currentRow - 1, width).CreateTable("Reporte");
     }
 
     protected override void Line(string databaseName, string line)
