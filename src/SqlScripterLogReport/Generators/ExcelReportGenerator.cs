@@ -90,8 +90,8 @@ namespace SqlScripterLogReport.Generators
       cell.Style.Font.FontName = "Consolas";
       if (isNumeric)
       {
-        // Built-in number format 3 shows thousands separators with no decimals.
-        cell.Style.NumberFormat.SetNumberFormatId(3);
+        // The built-in "#,##0" format shows thousands separators with no decimals.
+        cell.Style.NumberFormat.SetNumberFormatId((int)XLPredefinedFormat.Number.IntegerWithSeparator);
         cell.Style.Alignment.Horizontal = XLAlignmentHorizontalValues.Right;
       }
       else
