@@ -1,9 +1,9 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using ClosedXML.Excel;
-using Math = System.Math;
 
 namespace SqlScripterLogReport.Generators
 {
@@ -187,7 +187,7 @@ namespace SqlScripterLogReport.Generators
 
         if (numbersRegex.IsMatch(s))
         {
-          var numbersSplit = s.Split(new[] { " " }, System.StringSplitOptions.RemoveEmptyEntries);
+          var numbersSplit = s.Split(new[] { " " }, StringSplitOptions.RemoveEmptyEntries);
           foreach (var num in numbersSplit)
           {
             // Commas and dots are stripped before parsing, so "1,234" and "1.234" both become
