@@ -162,12 +162,12 @@ namespace SqlScripterLogReport.Generators
 
     protected override void Line(string databaseName, string line)
     {
-      var p = line.Split(new[] { '\t' });
+      var cells = line.Split(new[] { '\t' });
       var row = new MetadataTableRow
       {
         DatabaseName = databaseName
       };
-      foreach (var s in p)
+      foreach (var s in cells)
       {
         if (titleRegex.IsMatch(s))
         {
