@@ -59,7 +59,7 @@ namespace SqlScripterLogReport.Generators
     private void GenerateCompareSummary(string title, FileSystemInfo fileSystemInfo)
     {
       // The whole file is read into memory before any line is handled.
-      var spFileLines = File.ReadLines(fileSystemInfo.FullName).ToArray();
+      var fileLines = File.ReadLines(fileSystemInfo.FullName).ToArray();
       var equalsRegex = new Regex("^\\s\\S.+(\\tOK\\s*\\t|\\sOK$)",
         RegexOptions.IgnoreCase | RegexOptions.Compiled);
       var diffRegex = new Regex(@"^-\s*\|\s*$");
@@ -70,7 +70,7 @@ namespace SqlScripterLogReport.Generators
       Title(databaseName, title);
       bool startCounting = false;
       int toCount = 0;
-      foreach (var line in spFileLines)
+      foreach (var line in fileLines)
       {
         // The first "------" line opens the closing summary. It and every later line go to
         // Summary.
